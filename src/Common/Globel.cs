@@ -1,5 +1,4 @@
 using deviceNameCfg.Model;
-using deviceNameCfg.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

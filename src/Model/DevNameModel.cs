@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
-using HySkin.DataGrid;
 
 namespace deviceNameCfg.Model
 {

@@ -1,0 +1,28 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
+using deviceNameCfg.Common;
+using Xunit;
+
+// The program's state is static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace deviceNameCfg.Tests
+{
+    static class Setup
+    {
+        /// <summary>
+        /// Before any test: GB2312 as on .NET Framework, and the config file and config log in a
+        /// temporary folder.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            string dir = Path.Combine(Path.GetTempPath(), "deviceNameCfg.Tests." + System.Environment.ProcessId);
+            Directory.CreateDirectory(dir);
+            Globel._ConfigFilePath = Path.Combine(dir, "config.txt");
+            Globel._PRGLogFilePath = Path.Combine(dir, "PRG.txt");
+        }
+    }
+}
