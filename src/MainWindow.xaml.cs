@@ -1462,7 +1462,7 @@ namespace deviceNameCfg
                         // socket and resets the connect button.
                         if (SendUdp.SendErrMsg.Contains("超时"))
                         {
-                            if (SendUdp.SendErrMsg == "等待应答超时")
+                            if (SendUdp.SendErrMsg.EndsWith("等待应答超时"))
                             {
                                 Common.Globel._CfgDevice.Online = 0;
                             }

@@ -40,7 +40,8 @@ namespace deviceNameCfg.Common
                     uint IOC_IN = 0x80000000;
                     uint IOC_VENDOR = 0x18000000;
                     uint SIO_UDP_CONNRESET_NEW = IOC_IN | IOC_VENDOR | 12;
-                    udp.Client.IOControl((int)SIO_UDP_CONNRESET_NEW, new byte[] { Convert.ToByte(false) }, null);
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        udp.Client.IOControl((int)SIO_UDP_CONNRESET_NEW, new byte[] { Convert.ToByte(false) }, null);
                     // Only the first receive is started here; each callback arms the next one.
                     Receive();
                     LogHelper.RevLog("udp连接成功");

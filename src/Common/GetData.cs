@@ -56,7 +56,7 @@ namespace deviceNameCfg.Common
         {
             // This is a fixed 26-byte frame, and byte 0 must stay equal to the array length for
             // the checksum to cover the right bytes.
-            byte[] tmp = new byte[6 + 7 + 1 + 10];
+            byte[] tmp = new byte[6 + 7 + 1 + 12];
             tmp[0] = 26;
             tmp[1] = 0xff;
             tmp[2] = 0xff;
