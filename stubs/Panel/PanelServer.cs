@@ -96,7 +96,7 @@ namespace Panel
             Array.Copy(frame, 1, ack, 1, 5);
             ack[6] = 0xC6;
             ack[7] = Checksum(ack);
-            udp.Send(ack, ack.Length, from);
+            Send(ack, from);
 
             int devNo, zoneNo;
             switch (frame[7])
