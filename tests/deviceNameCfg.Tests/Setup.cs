@@ -13,12 +13,14 @@ namespace deviceNameCfg.Tests
     {
         /// <summary>
         /// Before any test: GB2312 as on .NET Framework, and the config file and config log in a
-        /// temporary folder.
+        /// temporary folder. The test host keeps its few pool threads blocked at times, and the
+        /// UDP receive callback waited up to a second for one: enough pool threads from the start.
         /// </summary>
         [ModuleInitializer]
         internal static void Init()
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            System.Threading.ThreadPool.SetMinThreads(16, 16);
             string dir = Path.Combine(Path.GetTempPath(), "deviceNameCfg.Tests." + System.Environment.ProcessId);
             Directory.CreateDirectory(dir);
             Globel._ConfigFilePath = Path.Combine(dir, "config.txt");
