@@ -117,7 +117,7 @@ namespace deviceNameCfg.Common
                         else if ((cmd == "c6" || cmd == "C6") && tmp.Ip==Globel._CfgDevice.IP)
                         {
                             bool isAnswer = SendUdp.ValidAnswer();
-                            if (SendUdp.CfgNo == 3 & isAnswer)
+                            if (SendUdp.CfgNo == 3 & isAnswer && SendUdp.CurrSendData.Data[7] == 0x03)
                             {
                                 SendUdp.Device.IP = tmp.Ip;
                                 SendUdp.Device.Mac = Globel._CfgDevice.Mac;

@@ -157,6 +157,26 @@ namespace deviceNameCfg.Tests
         }
 
         [Fact]
+        public void WriteAfterAnswerTimeoutEndsOnTheWriteAnswers()
+        {
+            engine.Run(1, CfgDevice(), d => true, Read(0, 0, 0));
+            // The fault is a race between the receive and send threads: three rounds catch it.
+            for (int round = 0; round < 3; round++)
+            {
+                // As sListDataRC leaves the panel after an answer timeout: offline, its IP kept.
+                Globel._CfgDevice.Online = 0;
+                Assert.False(string.IsNullOrEmpty(Globel._CfgDevice.IP));
+
+                var replies = engine.Run(3, null, d => d.CmdType == "03" && d.Zones.Count == 2,
+                    Write("三号", 1, 0, 3, 0), Write("Lobby B", 2, 0, 4, 0));
+
+                DeviceInfo done = replies.Last().Device;
+                Assert.Equal("配置名称完成", done.ErrMsg);
+                Assert.Equal(new[] { 3, 4 }, done.Zones.Select(z => z.DevNo));
+            }
+        }
+
+        [Fact]
         public void ReadNamesGivesWhatWasWritten()
         {
             engine.Run(3, CfgDevice(), d => d.Zones.Count == 2, Write("二号楼", 1, 0, 2, 0), Write("北门 B", 2, 1, 2, 1));
