@@ -135,9 +135,12 @@ namespace deviceNameCfg.Common
                 return;
             }
             #region Data
-            // buf is the whole receive buffer, so buf.Length is 1024 here and the length checks
-            // pass; the datagram length is size. Command 0x46 is queued and acknowledged, 0xC6 is
-            // queued only, and anything else is acknowledged only.
+            // Only the datagram's own bytes are read: one shorter than 7 bytes or than its length
+            // byte is dropped. Command 0x46 is queued and acknowledged, 0xC6 is queued only, and
+            // anything else is acknowledged only.
+            if (size < 7 || size < buf[0])
+                return;
+            buf = buf.Take(size).ToArray();
             if (buf[6] == 0x46 && buf.Length >= 19)
             {
                 string data = getDataStr(buf);

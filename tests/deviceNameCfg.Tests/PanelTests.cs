@@ -199,6 +199,25 @@ namespace deviceNameCfg.Tests
         }
 
         [Fact]
+        public void OnlyWholeDatagramsAreAnswered()
+        {
+            // A frame from a panel that no test configures, as a whole datagram and cut short.
+            byte[] frame = GetData.GetFK("0F0E0D0C0B0A", EngineFixture.Password);
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                peer.Client.ReceiveTimeout = 1000;
+                IPEndPoint program = new IPEndPoint(IPAddress.Loopback, Globel._SPort), from = null;
+                peer.Send(frame, 3, program);
+                peer.Send(frame, 15, program);
+                peer.Send(frame, frame.Length, program);
+
+                byte[] ack = peer.Receive(ref from);
+                Assert.Equal(new byte[] { 8, 0xFF, 0xFF, 0, 0, 0, 0xC6 }, ack.Take(7));
+                Assert.Throws<SocketException>(() => peer.Receive(ref from));
+            }
+        }
+
+        [Fact]
         public void ChosenAdapterIsBoundAgain()
         {
             CallBackUdp.CloseUdp();
