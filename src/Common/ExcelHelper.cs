@@ -46,6 +46,7 @@ namespace deviceNameCfg.Common
                 {
                     ICell cell = headerRow.CreateCell(i);
                     cell.SetCellValue(dt.Columns[i].ColumnName);
+                    cell.CellStyle = cellStyle;
                 }
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -55,6 +56,7 @@ namespace deviceNameCfg.Common
                     {
                         ICell cell = dataRow.CreateCell(j);
                         cell.SetCellValue(dt.Rows[i][j].ToString());
+                        cell.CellStyle = cellStyle;
                     }
                 }
                 //自动适应宽度
@@ -191,9 +193,9 @@ namespace deviceNameCfg.Common
                         }
                     }
                 }
-                // NPOI rejects widths above 255 characters. A cell text of more than 245 bytes
-                // therefore makes the calling export fail and return false.
-                sheet.SetColumnWidth(i, colWith * 256);
+                // NPOI rejects widths above 255 characters, so a longer cell text gets the widest
+                // column.
+                sheet.SetColumnWidth(i, Math.Min(colWith, 255) * 256);
             }
 
         }
@@ -222,8 +224,8 @@ namespace deviceNameCfg.Common
             try
             {
                 // Reads only the .xls format, from the first sheet, with row 0 as headers and
-                // every value as its display string. Any failure is swallowed and the table built
-                // so far is returned, so an unreadable file and an empty one look alike.
+                // every value as its display string. Like ExcelToTableForXLSX, any failure returns
+                // null.
                 HSSFWorkbook hssfworkbook;
                 using (file = new FileStream(strFileName, FileMode.Open, FileAccess.Read))
                 {
@@ -239,15 +241,16 @@ namespace deviceNameCfg.Common
                 {
                     ICell cell = headerRow.GetCell(j);
                     // A blank header cell inside LastCellNum is null here and throws, and so does
-                    // a repeated header text, because column names must be unique. Either one ends
-                    // the import with no rows.
+                    // a repeated header text, because column names must be unique. Either one
+                    // makes the import return null.
                     dt.Columns.Add(cell.ToString());
                 }
                 for (int i = (sheet.FirstRowNum + 1); i <= sheet.LastRowNum; i++)
                 {
-                    // A row that was never created in the sheet is null and throws, so every row
-                    // after a gap is lost.
+                    // A row that was never created in the sheet is null and is skipped.
                     IRow row = sheet.GetRow(i);
+                    if (row == null)
+                        continue;
                     DataRow dataRow = dt.NewRow();
                     // Cells at or beyond the header's LastCellNum are ignored.
                     for (int j = row.FirstCellNum; j < cellCount; j++)
@@ -258,7 +261,7 @@ namespace deviceNameCfg.Common
                     dt.Rows.Add(dataRow);
                 }
             }
-            catch { }
+            catch { return null; }
             finally
             {
                 if (file != null)
@@ -276,7 +279,7 @@ namespace deviceNameCfg.Common
         
          public static DataTable ExcelToTableForXLSX(string file)
         {
-            // Unlike Import, this returns null on any failure, including a repeated header text.
+            // Like Import, this returns null on any failure, including a repeated header text.
             // Rows that are missing or whose read cells are all blank are skipped.
             FileStream fs = null;
             try

@@ -2,6 +2,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using deviceNameCfg.Common;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Xunit;
 
 namespace deviceNameCfg.Tests
@@ -27,15 +29,17 @@ namespace deviceNameCfg.Tests
             dt.Rows.Add("一号楼", "3", "设备");
             dt.Rows.Add("东门 Gate", "3.12", "防区");
             dt.Rows.Add("", "4", "设备");
+            // An imported name is not held to NameMaxLen: wider than a column can be.
+            dt.Rows.Add(new string('A', 250), "5", "设备");
             string file = TempFile("names.xlsx");
 
             Assert.True(ExcelHelper.exportLogExcel(dt, file));
 
             DataTable read = ExcelHelper.ExcelToTableForXLSX(file);
             Assert.Equal(new[] { "名称", "编号", "类型" }, new[] { read.Columns[0].ColumnName, read.Columns[1].ColumnName, read.Columns[2].ColumnName });
-            Assert.Equal(3, read.Rows.Count);
+            Assert.Equal(4, read.Rows.Count);
             // A blank name comes back as an empty cell, which the import reads as "".
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 4; i++)
                 Assert.Equal(dt.Rows[i].ItemArray, read.Rows[i].ItemArray.Select(v => v.ToString()));
         }
 
@@ -55,6 +59,23 @@ namespace deviceNameCfg.Tests
             File.WriteAllText(file, "名称,编号,类型");
             Assert.Null(ExcelHelper.ExcelToTableForXLSX(file));
             Assert.Null(ExcelHelper.ExcelToTableForXLSX(TempFile("missing.xlsx")));
+            Assert.Null(ExcelHelper.Import(file));
+        }
+
+        [Fact]
+        public void XlsImportReadsRowsAfterAMissingOne()
+        {
+            HSSFWorkbook workbook = new HSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet();
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("名称");
+            sheet.CreateRow(1).CreateCell(0).SetCellValue("一号楼");
+            sheet.CreateRow(3).CreateCell(0).SetCellValue("东门");
+            string file = TempFile("names.xls");
+            using (FileStream fs = File.Create(file))
+                workbook.Write(fs);
+
+            DataTable read = ExcelHelper.Import(file);
+            Assert.Equal(new[] { "一号楼", "东门" }, read.Rows.Cast<DataRow>().Select(r => r[0]));
         }
     }
 }
