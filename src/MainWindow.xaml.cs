@@ -399,6 +399,9 @@ namespace deviceNameCfg
             DataGridTextColumn tc = e.Column as DataGridTextColumn;
             if (tc != null && tc.Header != null)
             {
+                // The grid's own sort runs after this handler and turns an ascending column
+                // descending: this sort takes the same direction.
+                ListSortDirection direction = tc.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
                 //获取排序成员路径
                 string strSortMemberPath = tc.SortMemberPath;
                 if (string.IsNullOrEmpty(strSortMemberPath))
@@ -407,12 +410,12 @@ namespace deviceNameCfg
                     string name = binding.Path.Path;
                     if (!string.IsNullOrEmpty(name))
                     {
-                        DataGridSort(name, ListSortDirection.Ascending);
+                        DataGridSort(name, direction);
                     }
                 }
                 else
                 {
-                    DataGridSort(strSortMemberPath, ListSortDirection.Ascending);
+                    DataGridSort(strSortMemberPath, direction);
                 }
             }
             // After a sort, DeviceCfgList is rebuilt in the displayed row order. Export and the

@@ -47,7 +47,8 @@ namespace deviceNameCfg
             // On failure the error is shown and the window still closes.
             if(Common.Globel._Network == null || Common.Globel._Network.IP != network.IP)
             {
-                Common.Globel._Network.IsBinding = false;
+                if (Common.Globel._Network != null)
+                    Common.Globel._Network.IsBinding = false;
                 var result = Common.Globel.AutoNetwork(network, out string error );
                 if(result == null)
                 {

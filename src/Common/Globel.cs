@@ -271,9 +271,16 @@ namespace deviceNameCfg.Common
                 {
                     if (dg.Columns[j].Header != null)
                     {
-                        // Each column must render a TextBlock, or the cast gives null and .Text
-                        // throws.
-                        dr[dg.Columns[j].Header.ToString()] = (dg.Columns[j].GetCellContent(dg.Items[i]) as TextBlock).Text.ToString();
+                        // Each column must be a text column, or the casts fail and this throws.
+                        // A row scrolled out of view has no cell while rows are virtualized: the
+                        // column's binding is then read from the item itself.
+                        TextBlock cell = dg.Columns[j].GetCellContent(dg.Items[i]) as TextBlock;
+                        if (cell == null)
+                        {
+                            cell = new TextBlock { DataContext = dg.Items[i] };
+                            cell.SetBinding(TextBlock.TextProperty, ((DataGridBoundColumn)dg.Columns[j]).Binding);
+                        }
+                        dr[dg.Columns[j].Header.ToString()] = cell.Text.ToString();
                     }
                 }
                 dt.Rows.Add(dr);

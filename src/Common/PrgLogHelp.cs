@@ -102,10 +102,13 @@ namespace deviceNameCfg.Common
         {
             try
             {
-                // A comma inside a name gives more than five fields, so the line is rejected.
+                // A comma inside a name gives more than five fields: the name is every field
+                // between the MAC and the last three.
                 string[] list = str.Split(',');
-                if (list.Length != 5)
+                if (list.Length < 5)
                     return null;
+                if (list.Length > 5)
+                    list = new[] { list[0], string.Join(",", list, 1, list.Length - 4), list[list.Length - 3], list[list.Length - 2], list[list.Length - 1] };
                 DeviceInfo d = new DeviceInfo();
                 d.Mac = list[0];
                 d.DevName = list[1];

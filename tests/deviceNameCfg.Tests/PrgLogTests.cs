@@ -65,7 +65,8 @@ namespace deviceNameCfg.Tests
 
             List<DeviceInfo> read = PrgLogHelp.ReadPrgLog2();
             Assert.Equal(4, read.Count);
-            Assert.Null(read[0]);
+            // A comma in a name is no parse failure: the name keeps it.
+            Assert.Equal(("甲,乙", 5), (read[0].DevName, read[0].DevNo));
             Assert.Null(read[1]);
             Assert.Null(read[2]);
             Assert.Equal(2, read[3].DevNo);
