@@ -1456,7 +1456,7 @@ namespace deviceNameCfg
             {
                 if (Common.Globel.Exit) return;
                 //未收到响应处理
-                if (rcvData == null & isWC)
+                if (rcvData == null && isWC)
                 {
                     ThreadHelp.SetUiControl(() =>
                     {

@@ -31,7 +31,7 @@ namespace deviceNameCfg.Common
                 HSSFWorkbook hssfworkbook = new HSSFWorkbook();
                 ISheet sheet = hssfworkbook.CreateSheet("Test");
                 //创建单元格样式
-                HSSFCellStyle cellStyle = hssfworkbook.CreateCellStyle() as HSSFCellStyle;
+                ICellStyle cellStyle = hssfworkbook.CreateCellStyle();
                 cellStyle.BorderLeft = BorderStyle.Thin;
                 cellStyle.BorderRight = BorderStyle.Thin;
                 cellStyle.BorderTop = BorderStyle.Thin;
@@ -115,7 +115,7 @@ namespace deviceNameCfg.Common
                 cellStyle.BorderBottom = BorderStyle.Thin;
                 cellStyle.Alignment = HorizontalAlignment.Center;
                 //创建字体样式
-                XSSFFont font = cellStyle.GetFont() as XSSFFont;
+                XSSFFont font = cellStyle.GetFont();
                 font.FontName = "Microsoft YaHei";
                 // This one style, bold font included, is applied to header and data cells alike.
                 font.IsBold = true;
@@ -402,8 +402,6 @@ namespace deviceNameCfg.Common
             // Properties without a matching column keep T's defaults. Generic properties other
             // than Nullable<T> are never set.
             List<T> list = new List<T>();
-            Type ttype = typeof(T);
-
             if (dt != null)
             {
                 foreach (DataRow row in dt.Rows)

@@ -99,8 +99,7 @@ namespace deviceNameCfg.Common
                 sum = sum + buffer[i];
             }
             // Only the low byte of the sum is kept, e.g. a total of 0x1234 gives 0x34.
-            byte iii = (byte)(sum % 256);
-            return iii;
+            return (byte)(sum % 256);
         }
 
         /// <summary>

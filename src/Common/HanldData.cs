@@ -32,7 +32,7 @@ namespace deviceNameCfg.Common
                 {
                     try
                     {
-                        string strRev = "abcd";
+                        string strRev;
                         Model.RevData tmp = null;
                         // When the queue is empty, the loop waits 100 ms and retries; continue
                         // leaves the lock before the next pass.
@@ -114,10 +114,10 @@ namespace deviceNameCfg.Common
                             }
                         }
                         //配置名称反馈
-                        else if ((cmd == "c6" || cmd == "C6") && tmp.Ip==Globel._CfgDevice.IP)
+                        else if (cmd == "C6" && tmp.Ip==Globel._CfgDevice.IP)
                         {
                             bool isAnswer = SendUdp.ValidAnswer();
-                            if (SendUdp.CfgNo == 3 & isAnswer && SendUdp.CurrSendData.Data[7] == 0x03)
+                            if (SendUdp.CfgNo == 3 && isAnswer && SendUdp.CurrSendData.Data[7] == 0x03)
                             {
                                 SendUdp.Device.IP = tmp.Ip;
                                 SendUdp.Device.Mac = Globel._CfgDevice.Mac;

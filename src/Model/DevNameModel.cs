@@ -98,7 +98,7 @@ namespace deviceNameCfg.Model
             {
                 // A device shows its address alone, a zone shows address and zone joined by a dot,
                 // e.g. DevNo 12 and ZoneNo 3 give "12.3" when DevType is not 0.
-                return (DevType == 0 ? DevNo.ToString() : DevNo.ToString() + "." + ZoneNo.ToString())??"";
+                return DevType == 0 ? DevNo.ToString() : DevNo.ToString() + "." + ZoneNo.ToString();
             }
         }
         /// <summary>
