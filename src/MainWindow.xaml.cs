@@ -688,9 +688,9 @@ namespace deviceNameCfg
                 ThreadHelp.SetUiControl(() =>
                 {
                     int selectionStart = textBox.SelectionStart;
-                    int decimalEndIndex = textBox.Text.Length - 1;
-                    textBox.Text = textBox.Text.Substring(0, decimalEndIndex);
-                    textBox.SelectionStart = selectionStart <= decimalEndIndex ? selectionStart : decimalEndIndex;
+                    int lastIndex = textBox.Text.Length - 1;
+                    textBox.Text = textBox.Text.Substring(0, lastIndex);
+                    textBox.SelectionStart = selectionStart <= lastIndex ? selectionStart : lastIndex;
                 });
             }
             // The model still receives the over-long name at this point. It is corrected on the
@@ -716,9 +716,9 @@ namespace deviceNameCfg
                 ThreadHelp.SetUiControl(() =>
                 {
                     int selectionStart = textBox.SelectionStart;
-                    int decimalEndIndex = textBox.Text.Length - 1;
-                    textBox.Text = textBox.Text.Substring(0, decimalEndIndex);
-                    textBox.SelectionStart = selectionStart <= decimalEndIndex ? selectionStart : decimalEndIndex;
+                    int lastIndex = textBox.Text.Length - 1;
+                    textBox.Text = textBox.Text.Substring(0, lastIndex);
+                    textBox.SelectionStart = selectionStart <= lastIndex ? selectionStart : lastIndex;
                 });
             }
             objDev.DevName = strNewName;
@@ -1267,9 +1267,9 @@ namespace deviceNameCfg
                 Title = "选择来自的路径",
                 Filter = "ALL file(*.xlsx)|*.xlsx"
             };
-            bool? steup = fdlg.ShowDialog();
+            bool? result = fdlg.ShowDialog();
 
-            if (steup == true)
+            if (result == true)
             {
                 if (Common.Globel.WdPro == null) Common.Globel.WdPro = new WdProcess();
                 Globel.WdPro.ChangeText("正在导入设备数据，请等待...", 0, false);
@@ -1297,9 +1297,9 @@ namespace deviceNameCfg
                 Filter = "ALL file(*.xlsx)|*.xlsx",
                 FileName = "NAME_" + Common.Globel._CfgDevice.Mac
             };
-            var steup = fdlg.ShowDialog();
+            var result = fdlg.ShowDialog();
 
-            if (steup == true)
+            if (result == true)
             {
                 string filePath = fdlg.FileName;
                 if (Common.Globel.WdPro == null) Common.Globel.WdPro = new WdProcess();

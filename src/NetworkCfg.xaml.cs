@@ -24,9 +24,9 @@ namespace deviceNameCfg
         /// </summary>
         private void CheckBox_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            CheckBox button = sender as CheckBox;
-            if (button == null) return;
-            Model.Network network = button.DataContext as Model.Network;
+            CheckBox checkBox = sender as CheckBox;
+            if (checkBox == null) return;
+            Model.Network network = checkBox.DataContext as Model.Network;
             if (network == null) return;
             if (_Network.Name != network.Name)
                 _Network.IsBinding = false;

@@ -75,11 +75,11 @@ namespace deviceNameCfg
         /// </summary>
         /// <param name="title">窗口头部提示文本</param>
         /// <param name="msg">消息内容</param>
-        /// <param name="yseno">yes or no</param>
+        /// <param name="yesNo">yes or no</param>
         /// <param name="okStr">确定按键文本</param>
         /// <param name="noStr">取消按键文本</param>
         /// <returns></returns>
-        public static bool Show(string title,string msg, MsgYesOrNo yseno, string okStr, string noStr)
+        public static bool Show(string title,string msg, MsgYesOrNo yesNo, string okStr, string noStr)
         {            
             WdMsg wd = new WdMsg();
             wd.title.Text = title;
@@ -161,7 +161,7 @@ namespace deviceNameCfg
         /// </summary>
         /// <param name="msg">消息内容</param>
         /// <returns></returns>
-        public static bool Show(string msg, MsgYesOrNo yseno)
+        public static bool Show(string msg, MsgYesOrNo yesNo)
         {
             WdMsg wd = new WdMsg();
             wd.Message.Text = msg;
@@ -185,7 +185,7 @@ namespace deviceNameCfg
         /// <param name="msg">消息内容</param>
         /// <param name="title">窗口头部提示文本</param>
         /// <returns></returns>
-        public static bool Show(string title,string msg, MsgYesOrNo yseno)
+        public static bool Show(string title,string msg, MsgYesOrNo yesNo)
         {
             WdMsg wd = new WdMsg();
             wd.title.Text = title;
@@ -210,9 +210,9 @@ namespace deviceNameCfg
         /// <param name="ico"></param>
         /// <param name="title"></param>
         /// <param name="msg"></param>
-        /// <param name="yseno"></param>
+        /// <param name="yesNo"></param>
         /// <returns></returns>
-        public static bool Show(int ico,string title, string msg, MsgYesOrNo yseno)
+        public static bool Show(int ico,string title, string msg, MsgYesOrNo yesNo)
         {
             WdMsg wd = new WdMsg();
             wd.Ico.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/img/info" + ico.ToString() + ".png"));

@@ -39,9 +39,9 @@ namespace deviceNameCfg.Common
                     // comes from an earlier send to a closed peer.
                     uint IOC_IN = 0x80000000;
                     uint IOC_VENDOR = 0x18000000;
-                    uint SIO_UDP_CONNRESET_NEW = IOC_IN | IOC_VENDOR | 12;
+                    uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
                     if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                        udp.Client.IOControl((int)SIO_UDP_CONNRESET_NEW, new byte[] { Convert.ToByte(false) }, null);
+                        udp.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
                     // Only the first receive is started here; each callback arms the next one.
                     Receive();
                     LogHelper.RevLog("udp连接成功");
@@ -124,9 +124,9 @@ namespace deviceNameCfg.Common
             }
         }
         //数据处理
-        private static void rec(byte[] buf, int size, UdpClient Tudp, EndPoint temRemPoint)
+        private static void rec(byte[] buf, int size, UdpClient client, EndPoint remote)
         {
-            IPEndPoint ep = (IPEndPoint)temRemPoint;
+            IPEndPoint ep = (IPEndPoint)remote;
             string Ip = ep.Address.ToString();
             IPAddress[] addressList = Dns.GetHostAddresses(Dns.GetHostName());
             // Drops datagrams sent from any address of this host with source port Globel._SPort.
@@ -146,7 +146,7 @@ namespace deviceNameCfg.Common
                 string data = getDataStr(buf);
                 Globel._Arrbuf.Add(new RevData() { Data = data, Ip = Ip });
                 LogHelper.RevLog(DateTime.Now.ToString("HH:mm:ss:FFF") + "接收2:" + data + ",IP："+ Ip+",端口："+ ep.Port);
-                Respond(buf, Tudp, temRemPoint);
+                Respond(buf, client, remote);
             }
             #endregion
             #region 广播定位教学点文件抬头为C6
@@ -160,12 +160,12 @@ namespace deviceNameCfg.Common
             #region 访问wifi 指令
             else if (buf[6] == 0x01)
             {
-                Respond(buf, Tudp, temRemPoint);
+                Respond(buf, client, remote);
             }
             #endregion
             else
             {
-                Respond(buf, Tudp, temRemPoint);
+                Respond(buf, client, remote);
             }
         }
         /// <summary>
@@ -194,7 +194,7 @@ namespace deviceNameCfg.Common
             }
             return data;
         }
-        public static void Respond(byte[] buf, UdpClient SendClient, EndPoint TempRmt)
+        public static void Respond(byte[] buf, UdpClient SendClient, EndPoint remote)
         {
             // Reply layout: byte 0 is 8 and bytes 1-5 echo the request. Byte 6 is the request
             // command plus 0x80, so 0x46 becomes 0xC6; the byte cast wraps, so 0xC6 becomes 0x46.
@@ -212,7 +212,7 @@ namespace deviceNameCfg.Common
             SendClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, 100);
             // Sent synchronously on the receive callback thread, so the next receive is armed only
             // after this send returns.
-            SendClient.Send(respHeader, respHeader.Length, (IPEndPoint)TempRmt);
+            SendClient.Send(respHeader, respHeader.Length, (IPEndPoint)remote);
         }
     }
 }

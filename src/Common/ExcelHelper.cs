@@ -105,10 +105,10 @@ namespace deviceNameCfg.Common
             try
             {
                 //用nopi.xssfworkbook创建excel（xlsx，07及以上版本），使用HSSFWorkbook为xls（03及以下）
-                XSSFWorkbook hssfworkbook = new XSSFWorkbook();
-                ISheet sheet = hssfworkbook.CreateSheet("Test");
+                XSSFWorkbook xssfworkbook = new XSSFWorkbook();
+                ISheet sheet = xssfworkbook.CreateSheet("Test");
                 //创建单元格样式
-                XSSFCellStyle cellStyle = hssfworkbook.CreateCellStyle() as XSSFCellStyle;
+                XSSFCellStyle cellStyle = xssfworkbook.CreateCellStyle() as XSSFCellStyle;
                 cellStyle.BorderLeft = BorderStyle.Thin;
                 cellStyle.BorderRight = BorderStyle.Thin;
                 cellStyle.BorderTop = BorderStyle.Thin;
@@ -141,7 +141,7 @@ namespace deviceNameCfg.Common
                 //列宽自适应
                 setColumnsWidth(sheet, dt.Columns.Count);
                 var ms = new MemoryStream();
-                hssfworkbook.Write(ms);
+                xssfworkbook.Write(ms);
                 byte[] bytes = ms.ToArray();
                 using (fs = new FileStream(file, FileMode.Create, FileAccess.Write))
                 {
@@ -172,7 +172,7 @@ namespace deviceNameCfg.Common
             // never widens a column.
             for (int i = 0; i < Columns; i++)
             {
-                int colWith = sheet.GetColumnWidth(i) / 256;
+                int colWidth = sheet.GetColumnWidth(i) / 256;
                 for (int j = 1; j <= sheet.LastRowNum; j++)
                 {
                     // Every row from 1 to LastRowNum must exist, because a missing row makes
@@ -187,15 +187,15 @@ namespace deviceNameCfg.Common
                         // "ABC" gives 13 characters, which is 3328 units.
                         int length = System.Text.Encoding.Default.GetBytes(cell.ToString()).Length + 10;//len这里加了10，是为了兼容中文
 
-                        if (colWith < length)
+                        if (colWidth < length)
                         {
-                            colWith = length;
+                            colWidth = length;
                         }
                     }
                 }
                 // NPOI rejects widths above 255 characters, so a longer cell text gets the widest
                 // column.
-                sheet.SetColumnWidth(i, Math.Min(colWith, 255) * 256);
+                sheet.SetColumnWidth(i, Math.Min(colWidth, 255) * 256);
             }
 
         }

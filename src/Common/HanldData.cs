@@ -195,8 +195,8 @@ namespace deviceNameCfg.Common
             else if (backStr == "02")
                 backStr = "获取信息完成";
             int lowDev = int.Parse(recinfo.Substring(36, 2), System.Globalization.NumberStyles.HexNumber);
-            int heightDev = int.Parse(recinfo.Substring(38, 2), System.Globalization.NumberStyles.HexNumber);
-            devNum = lowDev + heightDev * 256;
+            int highDev = int.Parse(recinfo.Substring(38, 2), System.Globalization.NumberStyles.HexNumber);
+            devNum = lowDev + highDev * 256;
             SendUdp.Device.CmdType = cmdType;
             SendUdp.Device.ChildNum = devNum;
             SendUdp.Device.ErrMsg = backStr;
@@ -206,30 +206,30 @@ namespace deviceNameCfg.Common
 
             for (int i = 0; i < size; i++)
             {
-                int lowDevA = int.Parse(recinfo.Substring(40 + i * 8, 2), System.Globalization.NumberStyles.HexNumber);
-                int heightDevB = int.Parse(recinfo.Substring(40 + i * 8 + 2, 2), System.Globalization.NumberStyles.HexNumber);
-                int lowZoneC = int.Parse(recinfo.Substring(40 + i * 8 + 4, 2), System.Globalization.NumberStyles.HexNumber);
-                int heightZoneD = int.Parse(recinfo.Substring(40 + i * 8 + 6, 2), System.Globalization.NumberStyles.HexNumber);
+                int lowDevNo = int.Parse(recinfo.Substring(40 + i * 8, 2), System.Globalization.NumberStyles.HexNumber);
+                int highDevNo = int.Parse(recinfo.Substring(40 + i * 8 + 2, 2), System.Globalization.NumberStyles.HexNumber);
+                int lowZoneNum = int.Parse(recinfo.Substring(40 + i * 8 + 4, 2), System.Globalization.NumberStyles.HexNumber);
+                int highZoneNum = int.Parse(recinfo.Substring(40 + i * 8 + 6, 2), System.Globalization.NumberStyles.HexNumber);
                 // For each device, one placeholder entry is created per zone, numbered from 0.
-                int numTmp = lowZoneC + heightZoneD * 256;
-                int index = lowDevA + heightDevB * 256;
+                int zoneNum = lowZoneNum + highZoneNum * 256;
+                int devNo = lowDevNo + highDevNo * 256;
                 DeviceInfo dev = new Model.DeviceInfo();
                 dev.DevType = 0;
-                dev.DevNo = index;
-                dev.Zones = new List<Model.DeviceInfo>(numTmp);
+                dev.DevNo = devNo;
+                dev.Zones = new List<Model.DeviceInfo>(zoneNum);
                 dev.Mac = mac;
-                for (int x = 0; x < numTmp; x++)
+                for (int x = 0; x < zoneNum; x++)
                 {
                     DeviceInfo child = new DeviceInfo();
                     child.DevType = 1;
                     child.ZoneNo = x;
-                    child.DevNo = index;
+                    child.DevNo = devNo;
                     dev.Zones.Add(child);
                 }
         
                 // A device number seen again replaces the earlier entry instead of adding a
                 // duplicate.
-                int indexChild = SendUdp.Device.Zones.FindIndex(s => s.DevNo == index);
+                int indexChild = SendUdp.Device.Zones.FindIndex(s => s.DevNo == devNo);
                 if (indexChild == -1)
                 {
                     SendUdp.Device.Zones.Add(dev);
@@ -256,11 +256,11 @@ namespace deviceNameCfg.Common
             else if (backStr == "02")
                 backStr = "获取名称完成";
             int lowDev = int.Parse(recinfo.Substring(38, 2), System.Globalization.NumberStyles.HexNumber);
-            int heightDev = int.Parse(recinfo.Substring(40, 2), System.Globalization.NumberStyles.HexNumber);
-            int devNo = lowDev + heightDev * 256;
+            int highDev = int.Parse(recinfo.Substring(40, 2), System.Globalization.NumberStyles.HexNumber);
+            int devNo = lowDev + highDev * 256;
             int lowZone = int.Parse(recinfo.Substring(42, 2), System.Globalization.NumberStyles.HexNumber);
-            int heightZone = int.Parse(recinfo.Substring(44, 2), System.Globalization.NumberStyles.HexNumber);
-            int zoneNo= lowZone + heightZone * 256;
+            int highZone = int.Parse(recinfo.Substring(44, 2), System.Globalization.NumberStyles.HexNumber);
+            int zoneNo= lowZone + highZone * 256;
             byte[] buffname = new byte[128];
             // Name bytes start at reply byte 23 and run up to the first zero or up to the checksum
             // byte. The buffer holds 128 bytes, and a longer name throws.

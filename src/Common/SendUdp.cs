@@ -203,7 +203,7 @@ namespace deviceNameCfg.Common
                     sendIpStr = Globel._CfgDevice.IP;
 
                 CallBackUdp.udp.Send(data, data.Length, sendIpStr, Globel._MPort);
-                string a = "";
+                string hex = "";
                 // Hex dump for the log, zero-padded per byte, e.g. 0x0A becomes "0a".
                 for (int i = 0; i < data.Length; i++)
                 {
@@ -212,9 +212,9 @@ namespace deviceNameCfg.Common
                     {
                         t1 = "0" + t1;
                     }
-                    a += t1;
+                    hex += t1;
                 }
-                LogHelper.RevLog(DateTime.Now.ToString("HH:mm:ss:FFF") + "发送数据:" + a+ "发送ip:"+ sendIpStr+"，发送端口:"+ Globel._MPort);
+                LogHelper.RevLog(DateTime.Now.ToString("HH:mm:ss:FFF") + "发送数据:" + hex+ "发送ip:"+ sendIpStr+"，发送端口:"+ Globel._MPort);
                 return true;
             }
             catch (Exception ex)

@@ -17,12 +17,12 @@ namespace deviceNameCfg.Common
         public static void Start(Action action)
         {
             // Background thread, so it does not keep the process alive on exit.
-            Thread getRelust = new Thread(delegate ()
+            Thread thread = new Thread(delegate ()
            {
                action();
            });
-            getRelust.IsBackground = true;
-            getRelust.Start();
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         /// <summary>
