@@ -237,7 +237,7 @@ namespace deviceNameCfg
             DevList.ItemsSource = null;
             ZoneList.ItemsSource = null;
             if (Globel.WdPro == null) Globel.WdPro = new WdProcess();
-            Globel.WdPro.Int(1);
+            Globel.WdPro.SetType(1);
             // ShowDialog blocks this handler. The progress dialog is then driven from reply
             // callbacks through ThreadHelp.SetUiControl.
             Globel.WdPro.ShowDialog();
@@ -410,12 +410,12 @@ namespace deviceNameCfg
                     string name = binding.Path.Path;
                     if (!string.IsNullOrEmpty(name))
                     {
-                        DataGridSort(name, direction);
+                        DevListSort(name, direction);
                     }
                 }
                 else
                 {
-                    DataGridSort(strSortMemberPath, direction);
+                    DevListSort(strSortMemberPath, direction);
                 }
             }
             // After a sort, DeviceCfgList is rebuilt in the displayed row order. Export and the
@@ -424,7 +424,7 @@ namespace deviceNameCfg
             Common.Globel.DeviceCfgList = new ObservableCollection<Model.DeviceInfo>(list);
         }
 
-        private void DataGridSort(string ColumnName, ListSortDirection DescOrAsce)
+        private void DevListSort(string ColumnName, ListSortDirection direction)
         {
             // Sorting is done on the default collection view, so the underlying collection keeps
             // its order.
@@ -432,10 +432,10 @@ namespace deviceNameCfg
 
             if (dataView == null) return;
             dataView.SortDescriptions.Clear();
-            dataView.SortDescriptions.Add(new SortDescription(ColumnName, DescOrAsce));
+            dataView.SortDescriptions.Add(new SortDescription(ColumnName, direction));
             dataView.Refresh();
             // The sort arrow is put on the first displayed column, which is the check-box column.
-            DevList.ColumnFromDisplayIndex(0).SortDirection = DescOrAsce;
+            DevList.ColumnFromDisplayIndex(0).SortDirection = direction;
         }
 
         //防区列表排序
@@ -452,24 +452,24 @@ namespace deviceNameCfg
                     string name = binding.Path.Path;
                     if (!string.IsNullOrEmpty(name))
                     {
-                        DataGridSort2(name, ListSortDirection.Ascending);
+                        ZoneListSort(name, ListSortDirection.Ascending);
                     }
                 }
                 else
                 {
-                    DataGridSort2(strSortMemberPath, ListSortDirection.Ascending);
+                    ZoneListSort(strSortMemberPath, ListSortDirection.Ascending);
                 }
             }
         }
 
-        private void DataGridSort2(string ColumnName, ListSortDirection DescOrAsce)
+        private void ZoneListSort(string ColumnName, ListSortDirection direction)
         {
             ICollectionView dataView = CollectionViewSource.GetDefaultView(ZoneList.ItemsSource);
             if (dataView == null) return;
             dataView.SortDescriptions.Clear();
-            dataView.SortDescriptions.Add(new SortDescription(ColumnName, DescOrAsce));
+            dataView.SortDescriptions.Add(new SortDescription(ColumnName, direction));
             dataView.Refresh();
-            ZoneList.ColumnFromDisplayIndex(0).SortDirection = DescOrAsce;
+            ZoneList.ColumnFromDisplayIndex(0).SortDirection = direction;
         }
 
         //批量配置有规则的设备列表名称

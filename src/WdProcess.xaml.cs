@@ -26,7 +26,7 @@ namespace deviceNameCfg
         /// 类型@1,初始化隐藏设备@2名称获取@3名称配置隐藏系统1@4刷新任务
         /// </summary>
         /// <param name="type"></param>
-        public void Int(int type)
+        public void SetType(int type)
         {
             // Any type other than 1 to 3 gets the refresh text; the bar restarts at zero.
             _Type = type;

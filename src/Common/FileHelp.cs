@@ -56,7 +56,7 @@ namespace deviceNameCfg.Common
         /// 写配置文件
         /// </summary>
         /// <returns></returns>
-        public static bool writePrint(Config config)
+        public static bool WriteConfig(Config config)
         {
             if (config == null)
                 return false;

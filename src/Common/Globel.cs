@@ -105,15 +105,15 @@ namespace deviceNameCfg.Common
         /// <summary>
         /// 检查绑定网关
         /// </summary>
-        /// <param name="getway"></param>
+        /// <param name="gateway"></param>
         /// <returns></returns>
-        public static bool CheckGetway(string[] getway)
+        public static bool CheckGateway(string[] gateway)
         {
-            if (getway.Length != 4)
+            if (gateway.Length != 4)
                 return false;
             for (int i = 0; i < 4; i++)
             {
-                if (!IsInt(getway[i]))
+                if (!IsInt(gateway[i]))
                     return false;
             }
             return true;

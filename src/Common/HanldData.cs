@@ -16,12 +16,12 @@ namespace deviceNameCfg.Common
         public HanldData()
         {
             // This worker thread runs until Globel.Exit is set.
-            Thread threadData = new Thread(option);
+            Thread threadData = new Thread(HandleLoop);
             threadData.Start();
         }
 
         //处理数据线程
-        private void option()
+        private void HandleLoop()
         {
 
             while (!Globel.Exit)

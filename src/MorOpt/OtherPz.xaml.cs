@@ -96,7 +96,7 @@ namespace deviceNameCfg.MorOpt
                 Globel.configAttr.IsOutPutZone = outPutZoneR;
                 Globel.configAttr.IsFreshZone = freshZoneR;
                 Globel.configAttr.IsCfgZone = cfgZoneR;
-                FileHelp.writePrint(Globel.configAttr);
+                FileHelp.WriteConfig(Globel.configAttr);
             }
 
             DialogResult = true;

@@ -46,7 +46,7 @@ namespace deviceNameCfg.MorOpt
                 Globel.configAttr.RemPass = remPassR;
                 Globel.configAttr.Name = userName.Text;
                 Globel.configAttr.Password = userPass.Text;
-                FileHelp.writePrint(Globel.configAttr);
+                FileHelp.WriteConfig(Globel.configAttr);
             }
 
             DialogResult = true;

@@ -14,7 +14,7 @@ namespace deviceNameCfg.Tests
         public void SavedUserAndZoneOptionsAreReadBack()
         {
             Config saved = new Config { Name = "安装员", Password = "pw 42", RemPass = 1, IsCfgZone = true, IsFreshZone = true, IsOutPutZone = false };
-            Assert.True(FileHelp.writePrint(saved));
+            Assert.True(FileHelp.WriteConfig(saved));
 
             Config read = FileHelp.GetConfig();
             Assert.Equal("安装员", read.Name);
