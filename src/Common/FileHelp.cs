@@ -203,14 +203,14 @@ namespace deviceNameCfg.Common
         {
             // Lines are joined without separators. JSON tolerates that except inside a string
             // value that spans lines.
-            var str_list = FileRead(filePath, charact);
+            var lines = FileRead(filePath, charact);
             StringBuilder sb = new StringBuilder();
-            foreach (var one_list in str_list)
+            foreach (var line in lines)
             {
-                sb.Append(one_list);
+                sb.Append(line);
             }
 
-            var goodsList = new List<DeviceInfo>();
+            var devList = new List<DeviceInfo>();
             try
             {
                 string s = sb.ToString();
@@ -222,16 +222,16 @@ namespace deviceNameCfg.Common
                     foreach (JToken o in arr)//遍历一个JArray对象 
                     {
                         JObject lin = o as JObject;
-                        DeviceInfo goods = new DeviceInfo();
-                        goods.Mac = JsonUtils.GetStrJsvalue2(lin, "Mac");
-                        goods.DevNo = JsonUtils.GetIntJsvalue(lin, "No");
-                        goods.DevName = JsonUtils.GetStrJsvalue2(lin, "Name");
-                        goodsList.Add(goods);
+                        DeviceInfo dev = new DeviceInfo();
+                        dev.Mac = JsonUtils.GetStrJsvalue2(lin, "Mac");
+                        dev.DevNo = JsonUtils.GetIntJsvalue(lin, "No");
+                        dev.DevName = JsonUtils.GetStrJsvalue2(lin, "Name");
+                        devList.Add(dev);
                     }
                 }
                 else
                 {
-                    goodsList = (List<DeviceInfo>)JsonConvert.DeserializeObject(s, typeof(List<DeviceInfo>));
+                    devList = JsonConvert.DeserializeObject<List<DeviceInfo>>(s);
                 }
 
             }
@@ -240,10 +240,10 @@ namespace deviceNameCfg.Common
                 // On failure the devices parsed before the error are returned. An empty or missing
                 // file ends here with an empty list.
                 LogHelper.RevLog("解析设备文件失败" + e.Message);
-                return goodsList;
+                return devList;
             }
 
-            return goodsList;
+            return devList;
         }
     }
 }
