@@ -74,7 +74,7 @@ namespace deviceNameCfg
             }
             
             Common.Globel.configAttr = Common.FileHelp.GetConfig();
-            Common.Globel._PRGLogList = Common.PrgLogHelp.ReadPrgLog2();
+            Common.Globel._PRGLogList = Common.PrgLogHelp.ReadAllPrgLog();
             // Set before the login dialog so the application stays alive until the main window
             // closes rather than ending when this dialog closes.
             ShutdownMode = System.Windows.ShutdownMode.OnMainWindowClose;

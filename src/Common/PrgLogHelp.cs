@@ -46,7 +46,7 @@ namespace deviceNameCfg.Common
 
         }
 
-        public static List<DeviceInfo> ReadPrgLog2()
+        public static List<DeviceInfo> ReadAllPrgLog()
         {
 
             List<DeviceInfo> list = new List<DeviceInfo>();

@@ -23,7 +23,7 @@ namespace deviceNameCfg.Tests
         {
             PrgLogHelp.WritePrgLog(new List<DeviceInfo> { Entry("一号楼", 3, 0, 0), Entry("东门", 3, 12, 1) });
 
-            List<DeviceInfo> read = PrgLogHelp.ReadPrgLog2();
+            List<DeviceInfo> read = PrgLogHelp.ReadAllPrgLog();
             Assert.Equal(2, read.Count);
             Assert.Equal(("A1B2C3D4E5F6", "一号楼", "3", 0, "设备"), (read[0].Mac, read[0].DevName, read[0].No, read[0].DevType, read[0].DevTypeStr));
             Assert.Equal(("A1B2C3D4E5F6", "东门", "3.12", 1, "防区"), (read[1].Mac, read[1].DevName, read[1].No, read[1].DevType, read[1].DevTypeStr));
@@ -42,7 +42,7 @@ namespace deviceNameCfg.Tests
                     list.Add(Entry("设备" + i, i, 0, 0));
                 PrgLogHelp.WritePrgLog(list);
 
-                List<DeviceInfo> read = PrgLogHelp.ReadPrgLog2();
+                List<DeviceInfo> read = PrgLogHelp.ReadAllPrgLog();
                 Assert.Equal(new[] { 3, 4, 5 }, read.ConvertAll(d => d.DevNo));
             }
             finally
@@ -63,7 +63,7 @@ namespace deviceNameCfg.Tests
                 "A1B2C3D4E5F6,大门,2,设备," + stamp
             });
 
-            List<DeviceInfo> read = PrgLogHelp.ReadPrgLog2();
+            List<DeviceInfo> read = PrgLogHelp.ReadAllPrgLog();
             Assert.Equal(4, read.Count);
             // A comma in a name is no parse failure: the name keeps it.
             Assert.Equal(("甲,乙", 5), (read[0].DevName, read[0].DevNo));
